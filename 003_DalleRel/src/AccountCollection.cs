@@ -23,10 +23,10 @@ namespace DalleRel
 			// so Accounts.xml always sits beside the executing assembly.
 			strExecutingProgramPath = Assembly.GetExecutingAssembly().GetName().CodeBase;
 
-			// A CodeBase should be something like: file:///\Program Files\MailClient\MailClient.exe
-			string strPath = Path.GetDirectoryName(strExecutingProgramPath);
+			// A CodeBase is a URI such as file:///dir/NorveNix.exe; its local path gives the folder.
+			string strPath = Path.GetDirectoryName(new Uri(strExecutingProgramPath).LocalPath);
 			// Fixed once here. LoadData and SaveData both read and write only this path.
-			m_strFileName = strPath + @"\Accounts.xml";
+			m_strFileName = Path.Combine(strPath, "Accounts.xml");
 		}
 
 		/// <summary>
