@@ -42,20 +42,20 @@ namespace NorveNix.Tests
 			{
 				// With no account yet the dialog starts in Add.
 				Assert.True(Field<Panel>(dialog, "panelAccount").Enabled);
-				Fill(dialog, "one", "pop.one", "110");
+				Fill(dialog, "one", "127.0.0.1", "9");
 				Assert.Null(PressOk(dialog));
 				Field<Button>(dialog, "btnAdd").PerformClick();
-				Fill(dialog, "two", "pop.two", "995");
+				Fill(dialog, "two", "localhost", "19");
 				Assert.Null(PressOk(dialog));
 				Field<Button>(dialog, "btnAdd").PerformClick();
-				Fill(dialog, "three", "pop.three", "110");
+				Fill(dialog, "three", "127.0.0.1", "9");
 				Assert.Null(PressOk(dialog));
 
 				ListBox list = Field<ListBox>(dialog, "listAccounts");
 				list.SelectedIndex = 1;
 				Field<Button>(dialog, "btnEdit").PerformClick();
-				Assert.Equal("pop.two", Field<TextBox>(dialog, "editServer").Text);
-				Assert.Equal("995", Field<TextBox>(dialog, "editPort").Text);
+				Assert.Equal("localhost", Field<TextBox>(dialog, "editServer").Text);
+				Assert.Equal("19", Field<TextBox>(dialog, "editPort").Text);
 				Field<TextBox>(dialog, "editInterval").Text = "7";
 				Assert.Null(PressOk(dialog));
 
@@ -71,11 +71,11 @@ namespace NorveNix.Tests
 			Assert.True(loaded.LoadData());
 			Assert.Equal(2, loaded.Count);
 			Assert.Equal("two", loaded[0].AccountName);
-			Assert.Equal("pop.two", loaded[0].ServerName);
-			Assert.Equal(995, loaded[0].ServerPort);
+			Assert.Equal("localhost", loaded[0].ServerName);
+			Assert.Equal(19, loaded[0].ServerPort);
 			Assert.Equal(7, loaded[0].Interval);
 			Assert.Equal("three", loaded[1].AccountName);
-			main.Close();
+			Exit(main);
 		}
 
 		[Fact]
@@ -85,20 +85,20 @@ namespace NorveNix.Tests
 			main.Show();
 			WhileModal<AccountsForm>(() => Click(main, "Accounts"), dialog =>
 			{
-				Fill(dialog, "one", "", "110");
+				Fill(dialog, "one", "", "9");
 				Assert.Equal("Fields cannot be empty", PressOk(dialog));
-				Fill(dialog, "one", "pop.one", "x110");
+				Fill(dialog, "one", "127.0.0.1", "x9");
 				Assert.Equal("Port and Interval values must be numeric", PressOk(dialog));
-				Fill(dialog, "one", "pop.one", "110");
+				Fill(dialog, "one", "127.0.0.1", "9");
 				Assert.Null(PressOk(dialog));
 				Field<Button>(dialog, "btnAdd").PerformClick();
-				Fill(dialog, "one", "pop.other", "110");
+				Fill(dialog, "one", "localhost", "9");
 				Assert.Equal("Use unique account name", PressOk(dialog));
 				dialog.Close();
 			});
 			Assert.Single(main.m_AccountManager);
-			Assert.Equal("pop.one", main.m_AccountManager[0].ServerName);
-			main.Close();
+			Assert.Equal("127.0.0.1", main.m_AccountManager[0].ServerName);
+			Exit(main);
 		}
 
 		[Fact]
@@ -113,7 +113,7 @@ namespace NorveNix.Tests
 				Assert.NotNull(Field<PictureBox>(about, "pictureBox1").Image);
 				about.Close();
 			});
-			main.Close();
+			Exit(main);
 		}
 
 		[Fact]

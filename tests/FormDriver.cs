@@ -94,6 +94,28 @@ namespace NorveNix.Tests
 			return f == null ? "" : (string)f.GetValue(box);
 		}
 
+		/// <summary>
+		/// A tap (mouse down) on the control at x, y
+		/// </summary>
+		public static void Tap(Control control, int x, int y)
+		{
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+		}
+
+		/// <summary>
+		/// Closes the main window through the given menu item, or the window itself when null,
+		/// and waits until it has gone, which it does once the manager's threads have stopped.
+		/// </summary>
+		public static void Exit(MainForm main, string menuText = null)
+		{
+			if (menuText == null)
+				main.Close();
+			else
+				Click(main, menuText);
+			Assert.True(PumpUntil(() => main.IsDisposed, 15000), "the window did not close");
+		}
+
 		public static bool PumpUntil(Func<bool> condition, int milliseconds)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
