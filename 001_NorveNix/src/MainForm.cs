@@ -28,6 +28,9 @@ namespace NorveNix
 		private System.Windows.Forms.MenuItem menuItemMail;
 		private System.Windows.Forms.MenuItem menuItemServerPreview;
 		private System.Windows.Forms.MenuItem menuItemDeleteMarked;
+		private System.Windows.Forms.ContextMenu contextMenu1;
+		private System.Windows.Forms.MenuItem menuItemHoldServerPreview;
+		private System.Windows.Forms.MenuItem menuItemHoldDeleteMarked;
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem menuItemMenu;
 		private System.Windows.Forms.MenuItem menuItemAccounts;
@@ -75,6 +78,9 @@ namespace NorveNix
 			this.menuItemMail = new System.Windows.Forms.MenuItem();
 			this.menuItemServerPreview = new System.Windows.Forms.MenuItem();
 			this.menuItemDeleteMarked = new System.Windows.Forms.MenuItem();
+			this.contextMenu1 = new System.Windows.Forms.ContextMenu();
+			this.menuItemHoldServerPreview = new System.Windows.Forms.MenuItem();
+			this.menuItemHoldDeleteMarked = new System.Windows.Forms.MenuItem();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.menuItemMenu = new System.Windows.Forms.MenuItem();
 			this.menuItemAccounts = new System.Windows.Forms.MenuItem();
@@ -100,6 +106,12 @@ namespace NorveNix
 			this.menuItemServerPreview.Click += new System.EventHandler(this.menuItemServerPreview_Click);
 			this.menuItemDeleteMarked.Text = "Delete marked";
 			this.menuItemDeleteMarked.Click += new System.EventHandler(this.menuItemDeleteMarked_Click);
+			this.contextMenu1.MenuItems.Add(this.menuItemHoldServerPreview);
+			this.contextMenu1.MenuItems.Add(this.menuItemHoldDeleteMarked);
+			this.menuItemHoldServerPreview.Text = "Server preview";
+			this.menuItemHoldServerPreview.Click += new System.EventHandler(this.menuItemServerPreview_Click);
+			this.menuItemHoldDeleteMarked.Text = "Delete marked";
+			this.menuItemHoldDeleteMarked.Click += new System.EventHandler(this.menuItemDeleteMarked_Click);
 			// Blank placeholders: 0 read, 1 read and marked, 2 new, 3 new and marked.
 			this.imageList1.ImageSize = new System.Drawing.Size(16, 11);
 			this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 11));
@@ -107,6 +119,7 @@ namespace NorveNix
 			this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 11));
 			this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 11));
 			this.listMessages.m_ImageList = this.imageList1;
+			this.listMessages.m_TapHoldMenu = this.contextMenu1;
 			this.listMessages.MailMsg += new DalleRel.MessageListBox.MailMsgEventHandler(this.listMessages_MailMsg);
 			this.listMessages.BackColor = System.Drawing.Color.White;
 			this.listMessages.Location = new System.Drawing.Point(0, 0);
