@@ -110,6 +110,21 @@ namespace NorveNix.Tests
 		}
 
 		[Fact]
+		public void DeletingAnAccountRemovesItsMessagesFromTheList()
+		{
+			MessageListBox list;
+			MainForm main = StartWithTwoMessages(out list);
+			WhileModal<AccountsForm>(() => Click(main, "Accounts"), dialog =>
+			{
+				Field<ListBox>(dialog, "listAccounts").SelectedIndex = 0;
+				AnswerMessageBox(() => Field<Button>(dialog, "btnDelete").PerformClick(), "Yes");
+				dialog.Close();
+			});
+			Assert.Empty(list.Items);
+			Exit(main);
+		}
+
+		[Fact]
 		public void AWrongPasswordFailsTheCheckAndFreesTheAccountAndADisabledAccountIsNotChecked()
 		{
 			MainForm main = Start(Account("bad", "tester", "wrong"), Account("off", "offuser", m_Server.Password, false));
