@@ -31,8 +31,13 @@ static int fail(unsigned int error)
 
 int CryptAcquireContext(void **phProv, const char *container, const char *provider, unsigned int type, unsigned int flags)
 {
-	/* RC2 lives in OpenSSL's legacy provider. */
-	if (!OSSL_PROVIDER_load(NULL, "legacy") || !OSSL_PROVIDER_load(NULL, "default"))
+	/* RC2 lives in OpenSSL's legacy provider; both providers are loaded once and kept. */
+	static OSSL_PROVIDER *legacy, *fallback;
+	if (!legacy)
+		legacy = OSSL_PROVIDER_load(NULL, "legacy");
+	if (!fallback)
+		fallback = OSSL_PROVIDER_load(NULL, "default");
+	if (!legacy || !fallback)
 		return fail(NTE_FAIL);
 	*phProv = malloc(1);
 	return *phProv ? 1 : fail(NTE_FAIL);
