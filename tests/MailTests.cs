@@ -88,6 +88,13 @@ namespace NorveNix.Tests
 			Click(main, "Server preview");
 			Assert.True(PumpUntil(() => preview.Text.Contains("Body line 20"), 10000), "no server preview");
 			Assert.StartsWith("From: \"Ann\"", preview.Text);
+
+			// A preview that fails after connecting still closes its connection.
+			main.m_AccountManager[0].Password = "wrong";
+			Click(main, "Server preview");
+			Label status = Field<Label>(main, "labelStatus");
+			Assert.True(PumpUntil(() => status.Text == "good: Logon failed, could not identify user", 10000), status.Text);
+			Assert.True(PumpUntil(() => m_Server.Sessions == 0, 3000), "the failed preview left its connection open");
 			Exit(main);
 		}
 
@@ -130,6 +137,7 @@ namespace NorveNix.Tests
 			MainForm main = Start(Account("bad", "tester", "wrong"), Account("off", "offuser", m_Server.Password, false));
 			Label status = Field<Label>(main, "labelStatus");
 			Assert.True(PumpUntil(() => status.Text == "bad: Logon failed, could not identify user", 10000), status.Text);
+			Assert.True(PumpUntil(() => m_Server.Sessions == 0, 3000), "the failed check left its connection open");
 			Assert.False(main.m_AccountManager[0].AccessInProgress);
 			Assert.False(main.m_AccountManager[1].AccessInProgress);
 			Assert.False(m_Server.Received("USER offuser"));
@@ -137,8 +145,7 @@ namespace NorveNix.Tests
 			Exit(main);
 		}
 
-		[Fact]
-		public void EngineStatNoopAndRsetAnswerOnlyInATransaction()
+		private Engine NewEngine()
 		{
 			Engine engine = new Engine();
 			AccountCollection.AccountData account = new AccountCollection.AccountData();
@@ -147,6 +154,13 @@ namespace NorveNix.Tests
 			account.Username = "tester";
 			account.Password = m_Server.Password;
 			engine.ServerData = account;
+			return engine;
+		}
+
+		[Fact]
+		public void EngineStatNoopAndRsetAnswerOnlyInATransaction()
+		{
+			Engine engine = NewEngine();
 			Assert.Equal("Connection state not = TRANSACTION", engine.STAT());
 			engine.Connect();
 			Assert.Equal("Connection state not = TRANSACTION", engine.NOOP());
@@ -161,6 +175,21 @@ namespace NorveNix.Tests
 			Assert.Equal("+OK", engine.NOOP());
 			engine.Disconnect();
 			Assert.Equal(2, m_Server.Count);
+		}
+
+		[Fact]
+		public void AConnectionTheServerClosesFailsAsAPop3ErrorAndDisconnectStillClosesIt()
+		{
+			m_Server.HangUpAt = "DELE 1";
+			Engine engine = NewEngine();
+			engine.Connect();
+			engine.Logon();
+			engine.ListMessagesOnServer();
+			Pop3Exception failure = Assert.Throws<Pop3Exception>(() => engine.DeleteMessage("uid-ann"));
+			Assert.Equal("Connection closed by server", failure.ErrorMessage);
+			// QUIT cannot go through; Disconnect, which the finalizer calls too, must not throw.
+			engine.Disconnect();
+			Assert.Equal(Engine.ConnectionState.Disconnected, engine.State);
 		}
 
 		[Fact]

@@ -18,6 +18,9 @@ namespace NorveNix.Tests
 		private readonly List<KeyValuePair<string, string>> m_Mailbox = new List<KeyValuePair<string, string>>();
 		private readonly List<string> m_Commands = new List<string>();
 		public readonly string Password = "secret";
+		// The server closes the connection, with no answer, on this command.
+		public string HangUpAt;
+		private int m_iSessions;
 
 		public Pop3TestServer()
 		{
@@ -46,6 +49,14 @@ namespace NorveNix.Tests
 			get { lock (m_Mailbox) return m_Mailbox.Count; }
 		}
 
+		/// <summary>
+		/// Connections that neither side has closed yet
+		/// </summary>
+		public int Sessions
+		{
+			get { return m_iSessions; }
+		}
+
 		public bool Received(string command)
 		{
 			lock (m_Commands) return m_Commands.Contains(command);
@@ -64,7 +75,8 @@ namespace NorveNix.Tests
 				try { client = m_Listener.AcceptTcpClient(); }
 				catch (SocketException) { return; }
 				catch (ObjectDisposedException) { return; }
-				Thread session = new Thread(() => Serve(client));
+				Interlocked.Increment(ref m_iSessions);
+				Thread session = new Thread(() => { Serve(client); Interlocked.Decrement(ref m_iSessions); });
 				session.IsBackground = true;
 				session.Start();
 			}
@@ -88,6 +100,8 @@ namespace NorveNix.Tests
 				while ((command = reader.ReadLine()) != null)
 				{
 					lock (m_Commands) m_Commands.Add(command);
+					if (command == HangUpAt)
+						return;
 					string[] words = command.Split(' ');
 					string verb = words[0].ToUpperInvariant();
 					int number = words.Length > 1 && int.TryParse(words[1], out number) ? number : 0;

@@ -269,9 +269,9 @@ namespace POP3
 			/// </summary>
 			public void WorkerThread()
 			{
+				Engine engine = new Engine();
 				try
 				{
-						Engine engine = new Engine();
 						Parser parser = new Parser();
 
 						engine.ServerData = m_Account;
@@ -333,8 +333,10 @@ namespace POP3
 				}
 				finally
 				{
-					// The finished flag is set on every exit path, including the halt return.
+					// The finished flag is set and the engine disconnected on every exit path,
+					// including the halt return and an error.
 					m_bThreadFinished = true;
+					engine.Disconnect();
 				}
 			}
 
@@ -484,7 +486,8 @@ namespace POP3
 						}
 					}
 					// The new count is computed after the deletions, from the listing read before
-					// them. The following retrieval loop also uses that listing.
+					// them, less the entries that DeleteMessage removed. The following retrieval
+					// loop also uses that listing.
 					SendNotification(ManagerEventArgs.ArgType.MsgListInfo, engine.MessageCount, CountNewMessages(engine));
 					//first pass to eliminate old messages
 					for (int iCounter = 0; iCounter < engine.MessageCount; iCounter++)
@@ -633,9 +636,9 @@ namespace POP3
 			/// </summary>
 			public void WorkerThread()
 			{
+				Engine engine = new Engine();
 				try
 				{
-					Engine engine = new Engine();
 					Parser parser = new Parser();
 
 					engine.ServerData = m_Account;
@@ -678,6 +681,8 @@ namespace POP3
 				finally
 				{
 					m_bThreadFinished = true;
+					// Disconnects on the error paths too; a repeated disconnect does nothing.
+					engine.Disconnect();
 				}
 			}
 	

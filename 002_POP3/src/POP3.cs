@@ -41,7 +41,7 @@ namespace POP3
 
 		/// <summary>
 		/// Runs on the finalizer thread and may send QUIT over a stream that is already being
-		/// collected.
+		/// collected; Disconnect drops a QUIT that fails there, so nothing escapes this thread.
 		/// </summary>
 		~Engine ()
 		{
@@ -111,10 +111,9 @@ namespace POP3
 		/// <returns>number of message</returns>
 		public int GetActualMessageNum(int iMessageNo)
 		{
-			// Index is a list position from 0, but the upper bound is compared against the last
-			// server message number, not the list count, so the check only matches the list when
-			// numbers run 1..n without gaps.
-			if (iMessageNo < 0 || iMessageNo > LastMessage)
+			// Index is a list position from 0, so it must stay below the list count, whatever
+			// server numbers the positions hold.
+			if (iMessageNo < 0 || iMessageNo >= MessageCount)
 				throw (new Pop3Exception(Pop3Exception.ErrorType.errInvalidMessageNumber, "Message number not valid"));
 
 			return Convert.ToInt32(m_MsgIDList[iMessageNo].ToString());
@@ -122,7 +121,7 @@ namespace POP3
 
 		public string GetMessageUIDL(int iMessageNo)
 		{
-			if (iMessageNo < 0 || iMessageNo > LastMessage)
+			if (iMessageNo < 0 || iMessageNo >= MessageCount)
 				throw (new Pop3Exception(Pop3Exception.ErrorType.errInvalidMessageNumber, "Message number not valid"));
 
 			return m_UidlList[iMessageNo].ToString();
@@ -135,7 +134,7 @@ namespace POP3
 		/// <returns>message size in bytes</returns>
 		public int GetMessageSize(int iMessageNo)
 		{
-			if (iMessageNo < 0 || iMessageNo > LastMessage)
+			if (iMessageNo < 0 || iMessageNo >= MessageCount)
 				throw (new Pop3Exception(Pop3Exception.ErrorType.errInvalidMessageNumber, "Message number not valid"));
 
 			return Convert.ToInt32(m_MsgSizeList[iMessageNo].ToString());
@@ -417,13 +416,18 @@ namespace POP3
 			try
 			{
 				 // StreamReader.ReadLine strips the line terminator and returns null at end of
-				 // stream; null is neither "" nor starts with "-", so it would be treated as
-				 // success.
+				 // stream, that is when the server has closed the connection.
 				 string strResponse = m_RdStrm.ReadLine();
+				 if (strResponse == null)
+					 throw (new Pop3Exception (Pop3Exception.ErrorType.errSingleLineResponse, "Connection closed by server"));
 
 				 CheckResponse (strResponse);
 
 				 return strResponse;
+			}
+			catch (IOException ex)
+			{
+				throw (new Pop3Exception (Pop3Exception.ErrorType.errSingleLineResponse, ex.ToString()));
 			}
 			catch (InvalidOperationException ex)
 			{
@@ -550,9 +554,17 @@ namespace POP3
 		public void Disconnect()
 		{
 			// QUIT is sent only from Transaction; from Authorization the streams are closed
-			// without it.
+			// without it. A broken connection cannot take QUIT: the streams close all the same.
 			if (State == ConnectionState.Transaction)
-				cmdQUIT();
+			{
+				try
+				{
+					cmdQUIT();
+				}
+				catch (Pop3Exception)
+				{
+				}
+			}
 
 			if (State != ConnectionState.Disconnected)
 			{

@@ -386,7 +386,7 @@ namespace POP3
 				string strTime = iHour.ToString() + ":" + iMinutes.ToString();
 				// The invariant culture keeps the date format the same on every machine.
 				System.Globalization.DateTimeFormatInfo dtFInfo = new System.Globalization.CultureInfo("").DateTimeFormat;
-				string strDate = actualTime.ToString(dtFInfo.ShortDatePattern.Replace("yyyy", "yy"));
+				string strDate = actualTime.ToString(dtFInfo.ShortDatePattern.Replace("yyyy", "yy"), dtFInfo);
 				return strTime + " " + strDate;
 			}
 			catch (FormatException)
