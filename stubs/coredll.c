@@ -1,16 +1,16 @@
 /*
  * Stand-in for Windows CE's coredll.dll, loaded by Mono as libcoredll.so from the exe's folder.
  * It holds only the functions the program calls: the crypto calls of AccountCollection.Crypto,
- * GetLastError and FormatMessage, and GetCapture for MessageListBox. Hashing (MD5) and the
- * cipher (RC2, CBC, 8-byte blocks, always padded) are OpenSSL's libcrypto.
+ * GetLastError and FormatMessage, and GetCapture for MessageListBox. Hashing (SHA-256) and the
+ * cipher (AES-256, CBC, 16-byte blocks, always padded) are OpenSSL's libcrypto.
  */
 #include <stdlib.h>
 #include <string.h>
 #include <openssl/evp.h>
-#include <openssl/provider.h>
 
-#define CALG_MD5 0x8003
-#define CALG_RC2 0x6602
+#define CALG_SHA_256 0x800c
+#define CALG_AES_256 0x6610
+#define BLOCK 16
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_MORE_DATA 234
 #define NTE_BAD_LEN 0x80090004u
@@ -19,7 +19,7 @@
 #define NTE_FAIL 0x80090020u
 
 typedef struct { EVP_MD_CTX *md; } HASH;
-typedef struct { unsigned char key[16]; } KEY;
+typedef struct { unsigned char key[32]; } KEY;
 
 static __thread unsigned int last_error;
 
@@ -31,14 +31,6 @@ static int fail(unsigned int error)
 
 int CryptAcquireContext(void **phProv, const char *container, const char *provider, unsigned int type, unsigned int flags)
 {
-	/* RC2 lives in OpenSSL's legacy provider; both providers are loaded once and kept. */
-	static OSSL_PROVIDER *legacy, *fallback;
-	if (!legacy)
-		legacy = OSSL_PROVIDER_load(NULL, "legacy");
-	if (!fallback)
-		fallback = OSSL_PROVIDER_load(NULL, "default");
-	if (!legacy || !fallback)
-		return fail(NTE_FAIL);
 	*phProv = malloc(1);
 	return *phProv ? 1 : fail(NTE_FAIL);
 }
@@ -55,11 +47,11 @@ int CryptCreateHash(void *hProv, unsigned int algid, void *hKey, unsigned int fl
 {
 	if (!hProv)
 		return fail(ERROR_INVALID_HANDLE);
-	if (algid != CALG_MD5)
+	if (algid != CALG_SHA_256)
 		return fail(NTE_BAD_ALGID);
 	HASH *hash = malloc(sizeof(HASH));
 	hash->md = EVP_MD_CTX_new();
-	if (!EVP_DigestInit_ex(hash->md, EVP_md5(), NULL)) {
+	if (!EVP_DigestInit_ex(hash->md, EVP_sha256(), NULL)) {
 		EVP_MD_CTX_free(hash->md);
 		free(hash);
 		return fail(NTE_FAIL);
@@ -80,10 +72,10 @@ int CryptDeriveKey(void *hProv, unsigned int algid, HASH *hBaseData, unsigned in
 	unsigned int len;
 	if (!hProv || !hBaseData)
 		return fail(ERROR_INVALID_HANDLE);
-	if (algid != CALG_RC2)
+	if (algid != CALG_AES_256)
 		return fail(NTE_BAD_ALGID);
 	KEY *key = malloc(sizeof(KEY));
-	/* The 16-byte MD5 digest is the RC2 key. */
+	/* The 32-byte SHA-256 digest is the AES-256 key. */
 	if (!EVP_DigestFinal_ex(hBaseData->md, key->key, &len)) {
 		free(key);
 		return fail(NTE_FAIL);
@@ -95,18 +87,14 @@ int CryptDeriveKey(void *hProv, unsigned int algid, HASH *hBaseData, unsigned in
 /* Runs the cipher over in[0..len) into out; returns the output length or -1. */
 static int run(KEY *key, int encrypt, const unsigned char *in, int len, unsigned char *out)
 {
-	static const unsigned char iv[8];
+	static const unsigned char iv[BLOCK];
 	int n = 0, m = 0;
-	EVP_CIPHER *cipher = EVP_CIPHER_fetch(NULL, "RC2-CBC", NULL);
 	EVP_CIPHER_CTX *ctx = EVP_CIPHER_CTX_new();
-	int ok = cipher && ctx
-		&& EVP_CipherInit_ex(ctx, cipher, NULL, NULL, NULL, encrypt)
-		&& EVP_CIPHER_CTX_set_key_length(ctx, sizeof(key->key))
-		&& EVP_CipherInit_ex(ctx, NULL, NULL, key->key, iv, encrypt)
+	int ok = ctx
+		&& EVP_CipherInit_ex(ctx, EVP_aes_256_cbc(), NULL, key->key, iv, encrypt)
 		&& EVP_CipherUpdate(ctx, out, &n, in, len)
 		&& EVP_CipherFinal_ex(ctx, out + n, &m);
 	EVP_CIPHER_CTX_free(ctx);
-	EVP_CIPHER_free(cipher);
 	return ok ? n + m : -1;
 }
 
@@ -114,7 +102,7 @@ int CryptEncrypt(KEY *hKey, void *hHash, int final, unsigned int flags, unsigned
 {
 	if (!hKey)
 		return fail(ERROR_INVALID_HANDLE);
-	unsigned int padded = (*pdwDataLen / 8 + 1) * 8;
+	unsigned int padded = (*pdwDataLen / BLOCK + 1) * BLOCK;
 	if (!data) {
 		*pdwDataLen = padded;
 		return 1;
@@ -123,7 +111,7 @@ int CryptEncrypt(KEY *hKey, void *hHash, int final, unsigned int flags, unsigned
 		*pdwDataLen = padded;
 		return fail(ERROR_MORE_DATA);
 	}
-	unsigned char *out = malloc(padded + 8);
+	unsigned char *out = malloc(padded + BLOCK);
 	int len = run(hKey, 1, data, *pdwDataLen, out);
 	if (len >= 0) {
 		memcpy(data, out, len);
@@ -137,9 +125,9 @@ int CryptDecrypt(KEY *hKey, void *hHash, int final, unsigned int flags, unsigned
 {
 	if (!hKey)
 		return fail(ERROR_INVALID_HANDLE);
-	if (*pdwDataLen == 0 || *pdwDataLen % 8 != 0)
+	if (*pdwDataLen == 0 || *pdwDataLen % BLOCK != 0)
 		return fail(NTE_BAD_LEN);
-	unsigned char *out = malloc(*pdwDataLen + 8);
+	unsigned char *out = malloc(*pdwDataLen + BLOCK);
 	/* A wrong key shows as bad padding, which the cipher's final step refuses. */
 	int len = run(hKey, 0, data, *pdwDataLen, out);
 	if (len >= 0) {

@@ -145,6 +145,30 @@ namespace NorveNix.Tests
 			Exit(main);
 		}
 
+		[Fact]
+		public void ReportsFromSeveralThreadsAtOnceAllRunOnTheWindowsThread()
+		{
+			MainForm main = Start();
+			Invoker.ControlInvoker invoker = Field<Invoker.ControlInvoker>(main, "m_Invoker");
+			int iRun = 0, iFailed = 0, iThreadsDone = 0;
+			for (int t = 0; t < 8; t++)
+			{
+				new System.Threading.Thread(() =>
+				{
+					for (int i = 0; i < 1000; i++)
+					{
+						try { invoker.Invoke(o => iRun++); }
+						catch (Exception) { System.Threading.Interlocked.Increment(ref iFailed); }
+					}
+					System.Threading.Interlocked.Increment(ref iThreadsDone);
+				}).Start();
+			}
+			Assert.True(PumpUntil(() => iThreadsDone == 8, 60000), "the reports did not all come through");
+			Assert.Equal(0, iFailed);
+			Assert.Equal(8000, iRun);
+			Exit(main);
+		}
+
 		private Engine NewEngine()
 		{
 			Engine engine = new Engine();

@@ -222,6 +222,8 @@ namespace NorveNix
 	  			listAccounts.Items.Insert(i, acc_i.AccountName);
 	  		}
 			if(m_bAutoAddItem) {
+				// Only on opening: a reload after a delete must not start Add again.
+				m_bAutoAddItem = false;
 				btnAdd_Click(this, null);
 			}
 		}
@@ -301,6 +303,11 @@ namespace NorveNix
 				return;
 			}
 			catch(FormatException)
+			{
+				MessageBox.Show("Port and Interval values must be numeric");
+				return;
+			}
+			catch(OverflowException)
 			{
 				MessageBox.Show("Port and Interval values must be numeric");
 				return;

@@ -18,7 +18,8 @@ namespace NorveNix
 		public class ControlInvoker
 		{
 			private Control control;
-			private Queue argumentInvokeList = new Queue();
+			// Synchronized: worker threads enqueue while the UI thread dequeues.
+			private Queue argumentInvokeList = Queue.Synchronized(new Queue());
 
 			public ControlInvoker (Control control)
 			{

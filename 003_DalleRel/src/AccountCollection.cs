@@ -253,10 +253,16 @@ namespace DalleRel
 				XmlDocument doc = new XmlDocument();
 				// With no resolver, loading fetches no external DTDs or entities.
 				doc.XmlResolver = null;
-				doc.Load(sr);
-				// The stream can close here because XmlDocument already holds the whole file in
-				// memory.
-				sr.Close();
+				// The stream closes once the load ends, also when a malformed file makes it throw;
+				// XmlDocument then holds the whole file in memory.
+				try
+				{
+					doc.Load(sr);
+				}
+				finally
+				{
+					sr.Close();
+				}
 				reader = new XmlNodeReader(doc);
 
 				// Move to the first element in the document.
@@ -391,15 +397,23 @@ namespace DalleRel
             private Crypto()
             { }
 
+            // Bytes of the random salt that goes ahead of the encrypted data.
+            private const int SALT_LENGTH = 16;
+            // PBKDF2 rounds that stretch the passphrase.
+            private const int KEY_ROUNDS = 600000;
+
             /// <summary>
             /// Encrypt bytes.
             /// </summary>
             /// <param name="passphrase">Password to use for encryption. Cannot be null.</param>
             /// <param name="data">Data to encrypt. Cannot be null.</param>
-            /// <returns>Encrypted data.</returns>
+            /// <returns>The salt, then the encrypted data.</returns>
             public static byte[] Encrypt(string passphrase, byte[] data)
             {
                 byte[] final = null;
+                // A new salt each time, so the same data and passphrase never encrypt alike.
+                byte[] salt = new byte[SALT_LENGTH];
+                new RNGCryptoServiceProvider().GetBytes(salt);
 
                 // variables
                 IntPtr hProv = IntPtr.Zero;
@@ -408,19 +422,19 @@ namespace DalleRel
                 try
                 {
                     // get handle to service provider (encryption library).
-                    if (!WinApi.CryptAcquireContext(ref hProv, null, WinApi.MS_DEF_PROV, WinApi.PROV_RSA_FULL, WinApi.CRYPT_VERIFYCONTEXT))
+                    if (!WinApi.CryptAcquireContext(ref hProv, null, WinApi.MS_ENH_RSA_AES_PROV, WinApi.PROV_RSA_AES, WinApi.CRYPT_VERIFYCONTEXT))
                         Failed("CryptAcquireContext");
 
                     // get a crypt key from the hash of the passphrase.
-                    hKey = GetCryptoKey(hProv, passphrase);
+                    hKey = GetCryptoKey(hProv, passphrase, salt);
 
                     // Encrypt the buffer
                     uint dwLen = (uint)data.Length;
                     uint dwBufLen = (uint)data.Length;
 
                     // The first pass passes a null buffer, so the provider only reports the
-                    // ciphertext size in dwLen. With the padded 8-byte RC2 blocks, 10 bytes report
-                    // 16, and 16 bytes report 24.
+                    // ciphertext size in dwLen. With the padded 16-byte AES blocks, 10 bytes report
+                    // 16, and 16 bytes report 32.
                     if (!WinApi.CryptEncrypt(hKey, IntPtr.Zero, true, 0, null, ref dwLen, dwBufLen))
                         Failed("CryptEncrypt");
 
@@ -448,20 +462,27 @@ namespace DalleRel
                         WinApi.CryptReleaseContext(hProv, 0);
                 }
 
-                // return the encrypted data.
-                return final;
+                // return the salt and the encrypted data.
+                byte[] salted = new byte[SALT_LENGTH + final.Length];
+                Buffer.BlockCopy(salt, 0, salted, 0, SALT_LENGTH);
+                Buffer.BlockCopy(final, 0, salted, SALT_LENGTH, final.Length);
+                return salted;
             }
 
             /// <summary>
             /// Decrypt bytes.
             /// </summary>
             /// <param name="passphrase">Password to use for decryption. Cannot be null.</param>
-            /// <param name="data">Data to decrypt. Cannot be null.</param>
+            /// <param name="data">Salt and data from Encrypt. Cannot be null.</param>
             /// <returns>Decrypted data.</returns>
             public static byte[] Decrypt(string passphrase, byte[] data)
             {
-                // Decryption works in place, so a copy keeps the caller's array unchanged.
-                byte[] input = data.Clone() as byte[];
+                // Decryption works in place, so a copy keeps the caller's array unchanged. The
+                // salt that Encrypt put first is split off.
+                byte[] salt = new byte[SALT_LENGTH];
+                Buffer.BlockCopy(data, 0, salt, 0, SALT_LENGTH);
+                byte[] input = new byte[data.Length - SALT_LENGTH];
+                Buffer.BlockCopy(data, SALT_LENGTH, input, 0, input.Length);
                 byte[] final = null;
 
                 // variables
@@ -471,11 +492,11 @@ namespace DalleRel
                 try
                 {
                     // get handle to service provider (encryption library).
-                    if (!WinApi.CryptAcquireContext(ref hProv, null, WinApi.MS_DEF_PROV, WinApi.PROV_RSA_FULL, WinApi.CRYPT_VERIFYCONTEXT))
+                    if (!WinApi.CryptAcquireContext(ref hProv, null, WinApi.MS_ENH_RSA_AES_PROV, WinApi.PROV_RSA_AES, WinApi.CRYPT_VERIFYCONTEXT))
                         Failed("CryptAcquireContext");
 
                     // get a crypt key from the hash of the passphrase.
-                    hKey = GetCryptoKey(hProv, passphrase);
+                    hKey = GetCryptoKey(hProv, passphrase, salt);
 
                     // decrypt the buffer
                     uint dwLen = (uint)input.Length;
@@ -508,29 +529,31 @@ namespace DalleRel
             /// </summary>
             /// <param name="hProv">Handle to service provider (encryption library).</param>
             /// <param name="passphrase">Passphrase to get hash for key from.</param>
+            /// <param name="salt">Random bytes that Encrypt stores with the encrypted data.</param>
             /// <returns>Handle to crypt key.</returns>
-            private static IntPtr GetCryptoKey(IntPtr hProv, string passphrase)
+            private static IntPtr GetCryptoKey(IntPtr hProv, string passphrase, byte[] salt)
             {
                 IntPtr hHash = IntPtr.Zero;
                 IntPtr hKey = IntPtr.Zero;
 
                 try
                 {
-                    // create has handle using MD5.
-                    if (!WinApi.CryptCreateHash(hProv, WinApi.CALG_MD5, IntPtr.Zero, 0, ref hHash))
+                    // create has handle using SHA-256.
+                    if (!WinApi.CryptCreateHash(hProv, WinApi.CALG_SHA_256, IntPtr.Zero, 0, ref hHash))
                         Failed("CryptCreateHash");
 
                     // hash the passphrase, getting into the state that the crypto api thinks is ready for encrypt/decrypt.
-                    byte[] arPassphrase = Encoding.ASCII.GetBytes(passphrase);
-                    // Encoding.ASCII turns every non-ASCII character into '?', so passphrases that
-                    // differ only in such characters hash alike. The key depends only on the
-                    // passphrase, which lets Decrypt reverse Encrypt. The derive flag 1 equals
-                    // CRYPT_EXPORTABLE.
+                    // It is first stretched with the salt by PBKDF2 (UTF-8, HMAC-SHA256), so each
+                    // guess at it costs KEY_ROUNDS rounds. The key depends only on the passphrase
+                    // and the salt, which lets Decrypt reverse Encrypt.
+                    byte[] arPassphrase;
+                    using (Rfc2898DeriveBytes stretch = new Rfc2898DeriveBytes(passphrase, salt, KEY_ROUNDS, HashAlgorithmName.SHA256))
+                        arPassphrase = stretch.GetBytes(32);
                     if (!WinApi.CryptHashData(hHash, arPassphrase, (uint)arPassphrase.Length, 0))
                         Failed("CryptHashData");
 
-                    // get a encryption key from all the hashing we did.
-                    if (!WinApi.CryptDeriveKey(hProv, WinApi.CALG_RC2, hHash, 1, ref hKey))
+                    // get a 256-bit AES key, not exportable, from all the hashing we did.
+                    if (!WinApi.CryptDeriveKey(hProv, WinApi.CALG_AES_256, hHash, WinApi.AES_256_KEY_LENGTH, ref hKey))
                         Failed("CryptDeriveKey");
                 }
                 finally
@@ -598,18 +621,24 @@ namespace DalleRel
                 private const UInt32 ALG_SID_RC4 = (1);
                 private const UInt32 ALG_SID_RC2 = (2);
                 private const UInt32 ALG_SID_MD5 = (3);
+                private const UInt32 ALG_SID_SHA_256 = (12);
+                private const UInt32 ALG_SID_AES_256 = (16);
 
                 // microsoft specific string for crypt provider.
                 public const string MS_DEF_PROV = "Microsoft Base Cryptographic Provider v1.0";
+                public const string MS_ENH_RSA_AES_PROV = "Microsoft Enhanced RSA and AES Cryptographic Provider";
 
                 // crypt provider type.
                 public const UInt32 PROV_RSA_FULL = 1;
+                public const UInt32 PROV_RSA_AES = 24;
 
                 // CryptAcquireContext flags.
                 public const UInt32 CRYPT_VERIFYCONTEXT = 0xF0000000;
 
                 // CryptGenKey flags.
                 public const UInt32 CRYPT_EXPORTABLE = 0x00000001;
+                // CryptDeriveKey flags: the key length in bits goes in the upper 16 bits.
+                public const UInt32 AES_256_KEY_LENGTH = (256 << 16);
 
                 /// <summary>
                 /// Both names bind to coredll.dll, so crypto and error calls load from the same
@@ -627,6 +656,9 @@ namespace DalleRel
                 /// </summary>
                 public static readonly UInt32 CALG_RC2 = (ALG_CLASS_DATA_ENCRYPT | ALG_TYPE_BLOCK | ALG_SID_RC2);
                 public static readonly UInt32 CALG_RC4 = (ALG_CLASS_DATA_ENCRYPT | ALG_TYPE_STREAM | ALG_SID_RC4);
+                // 0x8000 | 0 | 12 = 0x800C and 0x6000 | 0x600 | 16 = 0x6610.
+                public static readonly UInt32 CALG_SHA_256 = (ALG_CLASS_HASH | ALG_TYPE_ANY | ALG_SID_SHA_256);
+                public static readonly UInt32 CALG_AES_256 = (ALG_CLASS_DATA_ENCRYPT | ALG_TYPE_BLOCK | ALG_SID_AES_256);
 
                 // flags for the FormatMessage api.
                 public const UInt32 FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;

@@ -98,7 +98,8 @@ namespace DalleRel
 		{
 			// Prepare the graphics object off screen image
             Graphics g = Graphics.FromImage(OffScreen);
-            g.FillRectangle(new SolidBrush(this.BackColor), this.ClientRectangle);
+            using (SolidBrush sBackBrush = new SolidBrush(this.BackColor))
+                g.FillRectangle(sBackBrush, this.ClientRectangle);
             int y=0;
 			// Adjust the drawing width, if the scrollbar is visible
 			int iListBoxWidth = this.ClientSize.Width - (this.VScrollBar.Visible == true ? this.VScrollBar.Width : 0);
@@ -109,7 +110,8 @@ namespace DalleRel
 				// Highlight the selected item
 				if (iPos == this.SelectedIndex)
 				{
-					g.FillRectangle(new SolidBrush(SystemColors.Highlight), 0,y,iListBoxWidth, ItemHeight);
+					using (SolidBrush sHighlightBrush = new SolidBrush(SystemColors.Highlight))
+						g.FillRectangle(sHighlightBrush, 0,y,iListBoxWidth, ItemHeight);
                     sFontColor = Color.Red;
 				} 
 				else
@@ -121,16 +123,18 @@ namespace DalleRel
 				// painted over.
 				if(iPos != this.SelectedIndex && iPos/2*2 == iPos)
 				{
-					g.FillRectangle(new SolidBrush(Color.LightBlue), 0, y, iListBoxWidth, ItemHeight);
+					using (SolidBrush sStripeBrush = new SolidBrush(Color.LightBlue))
+						g.FillRectangle(sStripeBrush, 0, y, iListBoxWidth, ItemHeight);
 				}
 
 				Font sFontSubject   = new Font("Arial", 8, FontStyle.Regular);
 				Font sFontNormal    = new Font("Arial", FONT_SIZE-3, FontStyle.Regular);
+				SolidBrush sFontBrush = new SolidBrush(sFontColor);
 
 				string sModifiedString  = FitString(g, sFontNormal, this.Items[iPos].From, iListBoxWidth-85);
 
-				g.DrawString(sModifiedString, sFontNormal, new SolidBrush(sFontColor), 25, (float)y);
-				g.DrawString(this.Items[iPos].Date, sFontNormal, new SolidBrush(sFontColor), (float)(iListBoxWidth-60), (float)y);
+				g.DrawString(sModifiedString, sFontNormal, sFontBrush, 25, (float)y);
+				g.DrawString(this.Items[iPos].Date, sFontNormal, sFontBrush, (float)(iListBoxWidth-60), (float)y);
 
 				// Integer division rounds down, so 1500 bytes shows as "1k" and anything under
 				// 1024 shows as "0k".
@@ -140,11 +144,14 @@ namespace DalleRel
 				
 				// Right-aligned on the second text line, DRAW_OFFSET from the edge. The subject is
 				// then fitted into the space left of it.
-				g.DrawString(sModifiedString.ToString(), sFontSubject, new SolidBrush(sFontColor), iListBoxWidth-(iBytesWidth+DRAW_OFFSET), y+13);
+				g.DrawString(sModifiedString.ToString(), sFontSubject, sFontBrush, iListBoxWidth-(iBytesWidth+DRAW_OFFSET), y+13);
 
 				sModifiedString = FitString(g, sFontSubject, this.Items[iPos].Subject, iListBoxWidth-(FONT_SIZE+iBytesWidth));
 
-				g.DrawString(sModifiedString, sFontSubject, new SolidBrush(sFontColor), DRAW_OFFSET, y+13);
+				g.DrawString(sModifiedString, sFontSubject, sFontBrush, DRAW_OFFSET, y+13);
+				sFontBrush.Dispose();
+				sFontSubject.Dispose();
+				sFontNormal.Dispose();
                 if (m_ImageList != null)
 				{
 					Bitmap oBM = null;
@@ -179,7 +186,8 @@ namespace DalleRel
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{
 			// Add a border around the control
-			e.Graphics.DrawRectangle(new Pen(Color.Black), 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+			using (Pen sBorderPen = new Pen(Color.Black))
+				e.Graphics.DrawRectangle(sBorderPen, 0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
 		}
 
 		public void Redraw()
@@ -270,16 +278,15 @@ namespace DalleRel
             SizeF fWidth = g.MeasureString(sTemp, f);
 
             // Text that already fits is returned unchanged. Otherwise characters are dropped from
-            // the end until the text plus "..." fits.
+            // the end until the text plus "..." fits, or none is left.
             if (fWidth.Width <= iWantedWidth)
                 return s;
 
-            do
+            while (fWidth.Width > iWantedWidth && sTemp.Length > 0)
             {
                 sTemp = sTemp.Remove(sTemp.Length - 1, 1);
                 fWidth = g.MeasureString(sTemp + "...", f);
             }
-            while (fWidth.Width > iWantedWidth);
 
             return sTemp + "...";
         }
