@@ -413,7 +413,8 @@ namespace DalleRel
                 byte[] final = null;
                 // A new salt each time, so the same data and passphrase never encrypt alike.
                 byte[] salt = new byte[SALT_LENGTH];
-                new RNGCryptoServiceProvider().GetBytes(salt);
+                using (RNGCryptoServiceProvider random = new RNGCryptoServiceProvider())
+                    random.GetBytes(salt);
 
                 // variables
                 IntPtr hProv = IntPtr.Zero;
