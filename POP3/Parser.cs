@@ -83,8 +83,7 @@ namespace POP3
 		/// <returns></returns>
 		private ArrayList ParseBufferToStrings(string strBuffer)
 		{
-			ArrayList vetri = new ArrayList();
-			vetri.Clear();
+			ArrayList lines = new ArrayList();
 			while (true)
 			{
 				// A CRLF at index 0, which is an empty line, stops the split as well as the end of
@@ -95,9 +94,9 @@ namespace POP3
 					break;
 				string strLine = strBuffer.Substring(0, iIndex);
 				strBuffer = strBuffer.Substring(iIndex + 2);
-				vetri.Add(strLine);
+				lines.Add(strLine);
 			}
-			return vetri;
+			return lines;
 		}
 
 		/// <summary>
@@ -108,11 +107,11 @@ namespace POP3
 		public MessageCollection.MessageData ParseMessage(string strMessage)
 		{
 			MessageCollection.MessageData tmpData = new MessageCollection.MessageData();
-			ArrayList vetri = ParseBufferToStrings(strMessage);
-			for (int i = 0; i < vetri.Count; i++)
+			ArrayList lines = ParseBufferToStrings(strMessage);
+			for (int i = 0; i < lines.Count; i++)
 			{
 				string strReply = null;
-				string strSource = vetri[i].ToString();
+				string strSource = lines[i].ToString();
 				if ((strReply = ExtractHeaderInfo(strSource, HeaderDataType.hdtFrom)) != null)
 				{
 					tmpData.From = strReply;
@@ -198,7 +197,7 @@ namespace POP3
 			msgList.Clear();
 			sizeList.Clear();
 			//break it up to chunks in buffer
-			ArrayList vetri = new ArrayList();
+			ArrayList lines = new ArrayList();
 			while (true)
 			{
 				int iIndex = strResponse.IndexOf("\r\n");
@@ -206,11 +205,11 @@ namespace POP3
 					break;
 				string strLine = strResponse.Substring(0, iIndex);
 				strResponse = strResponse.Substring(iIndex + 2);
-				vetri.Add(strLine);
+				lines.Add(strLine);
 			}
-			for (int i = 0; i < vetri.Count; i++)
+			for (int i = 0; i < lines.Count; i++)
 			{
-				string strTmp = vetri[i].ToString();
+				string strTmp = lines[i].ToString();
 				// Status lines and the terminating "." line are skipped. Lines without a space are
 				// ignored, so the two lists stay the same length.
 				if ((!(strTmp.StartsWith("+"))) && (!(strTmp.StartsWith("."))))
@@ -218,9 +217,9 @@ namespace POP3
 					int iPos = strTmp.IndexOf(" ");
 					if (iPos == -1)
 						continue;
-					string strUID = strTmp.Substring(0, iPos);
+					string strMessageID = strTmp.Substring(0, iPos);
 					strTmp = strTmp.Substring(iPos + 1);
-					msgList.Add(strUID);
+					msgList.Add(strMessageID);
 					sizeList.Add(strTmp);
 				}
 			}
@@ -252,7 +251,7 @@ namespace POP3
 		public static void ParseUIDLMultiple(string strResponse, ArrayList UidlList)
 		{
 			//break it up to chunks in buffer
-			ArrayList vetri = new ArrayList();
+			ArrayList lines = new ArrayList();
 			while (true)
 			{
 				int iIndex = strResponse.IndexOf("\r\n");
@@ -260,11 +259,11 @@ namespace POP3
 					break;
 				string strLine = strResponse.Substring(0, iIndex);
 				strResponse = strResponse.Substring(iIndex + 2);
-				vetri.Add(strLine);
+				lines.Add(strLine);
 			}
-			for (int i = 0; i < vetri.Count; i++)
+			for (int i = 0; i < lines.Count; i++)
 			{
-				string strTmp = vetri[i].ToString();
+				string strTmp = lines[i].ToString();
 				// Unlike ParseListMultiple, this appends to UidlList without clearing it first.
 				if (!(strTmp.StartsWith("+")) && !(strTmp.StartsWith(".")))
 				{
