@@ -378,28 +378,28 @@ namespace POP3
 	
 			private void SendNotification(ManagerEventArgs.ArgType argType, string strMessage)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(argType);
-				m_Args.Message = strMessage;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(argType);
+				args.Message = strMessage;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 
 			private void SendNotification(ManagerEventArgs.ArgType argType, int iMessageCount, int iNewMessageCount)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(argType);
-				m_Args.MessageCount = iMessageCount;
-				m_Args.NewMessageCount = iNewMessageCount;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(argType);
+				args.MessageCount = iMessageCount;
+				args.NewMessageCount = iNewMessageCount;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 
 			private void SendNotification(MessageCollection newMessages, ArrayList ReceivedOldUidls)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(ManagerEventArgs.ArgType.CheckCompleted);
-				m_Args.NewMessages = newMessages;
-				m_Args.ReceivedOldMessages = ReceivedOldUidls;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(ManagerEventArgs.ArgType.CheckCompleted);
+				args.NewMessages = newMessages;
+				args.ReceivedOldMessages = ReceivedOldUidls;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 		}
 		/// <summary>
@@ -573,27 +573,27 @@ namespace POP3
 	
 			private void SendNotification(ManagerEventArgs.ArgType argType, string strMessage)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(argType);
-				m_Args.Message = strMessage;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(argType);
+				args.Message = strMessage;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 			private void SendNotification(ManagerEventArgs.ArgType argType, int iMessageCount, int iNewMessageCount)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(argType);
-				m_Args.MessageCount = iMessageCount;
-				m_Args.NewMessageCount = iNewMessageCount;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(argType);
+				args.MessageCount = iMessageCount;
+				args.NewMessageCount = iNewMessageCount;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 	
 			private void SendNotification(MessageCollection newMessages, ArrayList ReceivedOldUidls)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(ManagerEventArgs.ArgType.CheckCompleted);
-				m_Args.NewMessages = newMessages;
-				m_Args.ReceivedOldMessages = ReceivedOldUidls;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(ManagerEventArgs.ArgType.CheckCompleted);
+				args.NewMessages = newMessages;
+				args.ReceivedOldMessages = ReceivedOldUidls;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 		}
 		/// <summary>
@@ -688,18 +688,18 @@ namespace POP3
 	
 			private void SendNotification(ManagerEventArgs.ArgType argType, string strMessage)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(argType);
-				m_Args.Message = strMessage;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(argType);
+				args.Message = strMessage;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 
 			private void SendNotification(MessageCollection newMessages, MessageCollection.MessageData md)
 			{
-				ManagerEventArgs m_Args = new ManagerEventArgs(ManagerEventArgs.ArgType.ServerPreviewFinished);
-				m_Args.ServerPreviewMsg = md;
-				m_Args.Account = m_Account;
-				m_Manager.OnManagerNotify(m_Args);
+				ManagerEventArgs args = new ManagerEventArgs(ManagerEventArgs.ArgType.ServerPreviewFinished);
+				args.ServerPreviewMsg = md;
+				args.Account = m_Account;
+				m_Manager.OnManagerNotify(args);
 			}
 
 		}
