@@ -67,7 +67,7 @@ namespace POP3
 			{
 				// Counts the entries produced by the last LIST; 0 when nothing has been listed.
 				if (m_MsgIDList.Count !=0)
-					return Convert.ToInt32((m_MsgIDList.Count.ToString()));
+					return m_MsgIDList.Count;
 				else
 					return 0;
 			}
@@ -395,7 +395,7 @@ namespace POP3
 
 				// Commands go out as ASCII, so non-ASCII characters in a user name or password are
 				// sent as '?'.
-				cSendBuffer = Encoding.ASCII.GetBytes (strCommand.ToCharArray ());
+				cSendBuffer = Encoding.ASCII.GetBytes (strCommand);
 
 				// Send command through stream
 				m_NetStrm.Write(cSendBuffer, 0, cSendBuffer.Length);
