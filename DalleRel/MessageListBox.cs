@@ -133,8 +133,8 @@ namespace DalleRel
 
 				string sModifiedString  = FitString(g, sFontNormal, this.Items[iPos].From, iListBoxWidth-85);
 
-				g.DrawString(sModifiedString, sFontNormal, sFontBrush, 25, (float)y);
-				g.DrawString(this.Items[iPos].Date, sFontNormal, sFontBrush, (float)(iListBoxWidth-60), (float)y);
+				g.DrawString(sModifiedString, sFontNormal, sFontBrush, 25, y);
+				g.DrawString(this.Items[iPos].Date, sFontNormal, sFontBrush, iListBoxWidth-60, y);
 
 				// Integer division rounds down, so 1500 bytes shows as "1k" and anything under
 				// 1024 shows as "0k".
@@ -144,7 +144,7 @@ namespace DalleRel
 				
 				// Right-aligned on the second text line, DRAW_OFFSET from the edge. The subject is
 				// then fitted into the space left of it.
-				g.DrawString(sModifiedString.ToString(), sFontSubject, sFontBrush, iListBoxWidth-(iBytesWidth+DRAW_OFFSET), y+13);
+				g.DrawString(sModifiedString, sFontSubject, sFontBrush, iListBoxWidth-(iBytesWidth+DRAW_OFFSET), y+13);
 
 				sModifiedString = FitString(g, sFontSubject, this.Items[iPos].Subject, iListBoxWidth-(FONT_SIZE+iBytesWidth));
 
