@@ -217,9 +217,7 @@ namespace NorveNix
 	  		int i;
 	  		for (i=0;i<m_MainForm.m_AccountManager.Count;i++)
 	  		{
-	  			DalleRel.AccountCollection.AccountData acc_i;
-	  			acc_i = m_MainForm.m_AccountManager[i];
-	  			listAccounts.Items.Insert(i, acc_i.AccountName);
+	  			listAccounts.Items.Insert(i, m_MainForm.m_AccountManager[i].AccountName);
 	  		}
 			if(m_bAutoAddItem) {
 				// Only on opening: a reload after a delete must not start Add again.
@@ -259,16 +257,16 @@ namespace NorveNix
 				MessageBox.Show("Select item to edit!");
 				return;
 			}
-			DalleRel.AccountCollection.AccountData acc_i =
+			DalleRel.AccountCollection.AccountData account =
 				m_MainForm.m_AccountManager[listAccounts.SelectedIndex];
-			editName.Text = acc_i.AccountName;
-			editUsername.Text = acc_i.Username;
-			editPassword.Text = acc_i.Password;
-			editServer.Text = acc_i.ServerName;
-			editPort.Text = acc_i.ServerPort.ToString();
-			editInterval.Text = acc_i.Interval.ToString();
-			checkEnable.Checked = acc_i.Enabled;
-			m_iID = acc_i.AccountID;
+			editName.Text = account.AccountName;
+			editUsername.Text = account.Username;
+			editPassword.Text = account.Password;
+			editServer.Text = account.ServerName;
+			editPort.Text = account.ServerPort.ToString();
+			editInterval.Text = account.Interval.ToString();
+			checkEnable.Checked = account.Enabled;
+			m_iID = account.AccountID;
 			panelAccount.Enabled =  true;
 			panelControls.Enabled = false;
 			m_bEdit = true;
@@ -277,14 +275,14 @@ namespace NorveNix
 
 		private void btnOk_Click(object sender, System.EventArgs e)
 		{
-			DalleRel.AccountCollection.AccountData acc_i =
+			DalleRel.AccountCollection.AccountData account =
 				new DalleRel.AccountCollection.AccountData();
 
-			acc_i.AccountName = editName.Text;
-			acc_i.Username = editUsername.Text;
-			acc_i.Password = editPassword.Text;
-			acc_i.ServerName = editServer.Text;
-			acc_i.AccountID = m_iID;
+			account.AccountName = editName.Text;
+			account.Username = editUsername.Text;
+			account.Password = editPassword.Text;
+			account.ServerName = editServer.Text;
+			account.AccountID = m_iID;
 			if (editName.Text == "" || editUsername.Text == "" || editPassword.Text == ""
 				|| editServer.Text == "" || editPort.Text == ""
 				|| editInterval.Text == "")
@@ -294,8 +292,8 @@ namespace NorveNix
 			}
 			try
 			{
-				acc_i.ServerPort = System.Convert.ToInt32(editPort.Text);
-				acc_i.Interval = System.Convert.ToInt32(editInterval.Text);
+				account.ServerPort = System.Convert.ToInt32(editPort.Text);
+				account.Interval = System.Convert.ToInt32(editInterval.Text);
 			}
 			catch (ArgumentException)
 			{
@@ -312,14 +310,14 @@ namespace NorveNix
 				MessageBox.Show("Port and Interval values must be numeric");
 				return;
 			}
-			acc_i.Enabled = checkEnable.Checked;
+			account.Enabled = checkEnable.Checked;
 	   		if (m_bEdit)
 			{
 				int pos = listAccounts.SelectedIndex;
-				if (m_MainForm.m_AccountManager.IsNameUnique(acc_i.AccountName, pos))
+				if (m_MainForm.m_AccountManager.IsNameUnique(account.AccountName, pos))
 				{
 					m_MainForm.m_AccountManager.RemoveAt(pos);
-					m_MainForm.m_AccountManager.Insert(pos, acc_i);
+					m_MainForm.m_AccountManager.Insert(pos, account);
 					m_bItemsChanged = true;				
 				}
 				else
@@ -330,15 +328,15 @@ namespace NorveNix
 			}
 			else
 			{
-				if (m_MainForm.m_AccountManager.IsNameUnique (acc_i.AccountName))
+				if (m_MainForm.m_AccountManager.IsNameUnique (account.AccountName))
 				{
 					int i = 0;
 					if (m_MainForm.m_AccountManager.Count > 0)
 					{
 						i = m_MainForm.m_AccountManager[m_MainForm.m_AccountManager.Count - 1].AccountID;
 					}
-					acc_i.AccountID = i + 1;
-					m_MainForm.m_AccountManager.Add(acc_i);
+					account.AccountID = i + 1;
+					m_MainForm.m_AccountManager.Add(account);
 					m_bItemsChanged = true;				
 				}
 				else
@@ -351,9 +349,7 @@ namespace NorveNix
 			listAccounts.Items.Clear();
 	  		for (int i=0;i<m_MainForm.m_AccountManager.Count;i++)
 	  		{
-	  			DalleRel.AccountCollection.AccountData acc_i1;
-	  			acc_i1 = m_MainForm.m_AccountManager[i];
-	  			listAccounts.Items.Insert(i, acc_i1.AccountName);
+	  			listAccounts.Items.Insert(i, m_MainForm.m_AccountManager[i].AccountName);
 	  		}
 			m_bEdit = false;
 			panelAccount.Enabled = false;
