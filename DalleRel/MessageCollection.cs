@@ -159,8 +159,7 @@ namespace DalleRel
 			{
 				// The same MessageData objects are added, not copies, so flag changes show in both
 				// collections.
-				MessageData MsgData = SourceCollection[i];
-				Add(MsgData);
+				Add(SourceCollection[i]);
 			}
 		}
 	}
